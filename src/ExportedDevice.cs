@@ -405,7 +405,7 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
             TransformedConfig = ExportedConfig;
             foreach (DeviceUpgradeRules.UpgradeRule rule in rules)
             {
-                if (rule.Lang == DeviceUpgradeRules.Lang.Xslt)
+                if (rule.Lang == DeviceUpgradeRules.Language.xsl)
                 {
                     switch (rule.Type)
                     {

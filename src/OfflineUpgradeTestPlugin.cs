@@ -7,7 +7,6 @@ using Siemens.Simatic.HwConfiguration.Basics.Basics;
 using Version = Siemens.Simatic.HwConfiguration.Basics.Basics.Version;
 using System.Xml;
 using Siemens.Automation.CommonServices;
-using Siemens.Automation.Basics.Diagnostics;
 
 namespace Siemens.MC.Drives.Edd.ChangeDevice
 {
@@ -63,12 +62,11 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
                 string mydocPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
 
                 // The rollout name is the text after ": " and before the first '/'. For example,
-                // "Proj: Roll1/Drive" gives a start of 5 and a length of 10 - (3 + 4) = 3, which
-                // yields "Roll1". That is wrong by the shown arithmetic, so take care when relying
-                // on this format.
+                // "Proj: Roll1/Drive" gives a start of 4 + 2 = 6 and a length of 11 - (2 + 4) = 5,
+                // which yields "Roll1".
                 String confObj = sourceConfigBase.ConfigObject.ToString();
                 //Note: Use this line to get the rollout project name
-                String rolloutProjName = confObj.Substring(confObj.IndexOf(':') + 2, confObj.IndexOf('/') - (3 + confObj.IndexOf(':')));
+                String rolloutProjName = confObj.Substring(confObj.IndexOf(':') + 2, confObj.IndexOf('/') - (2 + confObj.IndexOf(':')));
 
                 //Each rollout is stored under its unique folder
                 //Before directory
