@@ -46,12 +46,12 @@ namespace Siemens.Simatic.HwConfiguration.Basics.Basics
         public IConfigObject ConfigObject { get { return this; } }
         public IConfigObjectTypeInfo ConfigObjectType { get; }
         public AttributeAccess AttributeAccess { get; }
-        public BaseActions BaseActions { get; set; } = new BaseActions();
+        public BaseActions BaseActions { get; } = new BaseActions();
         public ICoreObject CoreObject { get { return this; } }
         public string ProjectName { get; set; }
         public string Name { get; set; }
         public bool IsOnline { get; set; }
-        public EddDevice Device { get; set; } = new EddDevice();
+        public EddDevice Device { get; } = new EddDevice();
 
         /// <summary>
         /// The host's text for the object: "Device: &lt;project&gt;/&lt;name&gt;".
