@@ -167,7 +167,7 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
                     string.Format(
                     "       Name:{0}, Value:{1}, TypeName:{2}, " +
                     "SymbolClass:{3}, TypeSpec:{4}, ChildCount:{5}",
-                    child.Value.Name, child.Value,
+                    child.Value.Name, child.Value.Value,
                     child.Value.TypeName, child.Value.SymbolClass,
                     child.Value.TypeSpec, child.Value.Childs.Count));
                 }

@@ -91,8 +91,8 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice.Tests
         public void CompareReportsOneSidedNamesClassTypePairsAndValueDifferences()
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-            new Compare().Execute(Export("param p1 System.Single 1 0", "param p2 System.Int32 2 0").ExportedParameters,
-                Export("param p1 System.Single 3 0", "param p3 System.Int32 2 0").ExportedParameters, folder, "a", "b");
+            new Compare().Execute(Export("param p108[1] System.UInt32 7 0", "param p1 System.Single 1 0", "param p2 System.Int32 2 0").ExportedParameters,
+                Export("param p108[1] System.UInt32 8 0", "param p1 System.Single 3 0", "param p3 System.Int32 2 0").ExportedParameters, folder, "a", "b");
             string[] report = File.ReadAllLines(Path.Combine(folder, "a_b.txt")).Where(line => !line.StartsWith("#")).Select(line => line.Trim()).ToArray();
             Assert.Equal(new[]
             {
@@ -106,7 +106,11 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice.Tests
                 "SYMBOLCLASS, TYPESPEC pairs for COMPOUND parameters", "File: b", "Parameter SymbolClass:DDC_ARRAY, TypeSpec:UInt32",
                 "PARAMETER DIFFERENCES",
                 "Parameter values", "File: a", "Name:p1, Value:1, TypeName:System.Single, SymbolClass:DDC_VARIABLE, TypeSpec:Single, ChildCount:0",
-                "Parameter values", "File: b", "Name:p1, Value:3, TypeName:System.Single, SymbolClass:DDC_VARIABLE, TypeSpec:Single, ChildCount:0"
+                "Compound parameter:p108", "Name:p108[0], Value:74565, TypeName:System.UInt32, SymbolClass:DDC_VARIABLE, TypeSpec:UInt32, ChildCount:0",
+                "Name:p108[1], Value:7, TypeName:System.UInt32, SymbolClass:DDC_VARIABLE, TypeSpec:UInt32, ChildCount:0", "",
+                "Parameter values", "File: b", "Name:p1, Value:3, TypeName:System.Single, SymbolClass:DDC_VARIABLE, TypeSpec:Single, ChildCount:0",
+                "Compound parameter:p108", "Name:p108[0], Value:74565, TypeName:System.UInt32, SymbolClass:DDC_VARIABLE, TypeSpec:UInt32, ChildCount:0",
+                "Name:p108[1], Value:8, TypeName:System.UInt32, SymbolClass:DDC_VARIABLE, TypeSpec:UInt32, ChildCount:0", ""
             }, report);
         }
     }
