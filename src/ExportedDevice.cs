@@ -234,10 +234,9 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
         string GetFormattedValue(string paramValue)
         {
             // Drops a trailing ".0" so integral floats read as integers, e.g. "2.0" becomes "2".
-            // Replace removes every ".0" in the string, not only the last one.
             if (paramValue.EndsWith(".0"))
             {
-                return paramValue.Replace(".0", string.Empty);
+                return paramValue.Substring(0, paramValue.Length - 2);
             }
             return paramValue;
         }
@@ -462,21 +461,25 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
             catch (PathTooLongException ex)
             {
                 Trace.WriteLine("[SDR][ERROR] ExportedDevice.Transform: Directory path is too long. Message: " + ex.Message);
+                throw;
             }
 
             catch(FormatException ex)
             {
                 Trace.WriteLine("[SDR][ERROR] ExportedDevice.Transform: Error occurred while formatting the path. Message: " + ex.Message);
+                throw;
             }
 
             catch (NotSupportedException ex)
             {
                 Trace.WriteLine("[SDR][ERROR] ExportedDevice.Transform: Error occurred while appending child to XmlWriter. Message: " + ex.Message);
+                throw;
             }
 
             catch (XsltException ex)
             {
                 Trace.WriteLine("[SDR][ERROR] ExportedDevice.Transform: Error occurred while executting the transform. Message: " + ex.Message);
+                throw;
             }
             finally
             {
@@ -485,8 +488,7 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
                     xslTransform = null;
                 }
             }
-            // Reached when the loader returns null or one of the exceptions above was logged.
-            // Every such case surfaces as FileNotFoundException.
+            // Reached when the loader returns null.
             throw new FileNotFoundException("Could not find XSL transformation file: " + xslFilePath);
         }
     }

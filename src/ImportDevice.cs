@@ -56,9 +56,9 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
                     var p108Ah = ((IParameter)parameters).ChildList.SingleOrDefault(x => x.ParameterNumber == "p108");
                     p108Ah = p108Ah.ChildList.SingleOrDefault(x => x.ParameterNumber == "p108[0]");
 
-                    // Parsed as a signed Int32 and then cast, so a value above int.MaxValue throws
-                    // OverflowException, which is caught below.
-                    uint importedP108AhParamValue = (uint)Convert.ToInt32(importedCfgVec);
+                    // The export writes the word as a signed Int32, and a rule may write it above
+                    // int.MaxValue; parsed as Int64 and cast, both give the same 32 bits.
+                    uint importedP108AhParamValue = (uint)Convert.ToInt64(importedCfgVec);
                     uint targetP108AhParamValue = (uint)p108Ah.ReadValue();
                     // Keeps the target's upper 12 bits and takes the low 20 bits from the import.
                     // For example, target 0x12300000 with import 0x000ABCDE gives 0x123ABCDE.
@@ -185,11 +185,8 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
                                 {
                                     if (!SetParameterValue(parameter.ChildList[i], sourceParameters[parameter.ParameterNumber].Childs, commandProcessor))
                                     {
-                                        // Reports the parent's Value, which is empty for array
-                                        // parents, and the parent's number rather than the
-                                        // child's.
                                         m_FeedbackService.AddMessage("IDS_IM_WAR_SET_PARAM", ActionReturnCode.ActionNotAllowed, MessageOrder.ActionFailed,
-                                            sourceParameters[parameter.ParameterNumber].Value, parameter.ParameterNumber);
+                                            sourceParameters[parameter.ParameterNumber].Childs[ch].Value, ch);
                                     }
                                 }
                                 else
@@ -225,12 +222,13 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
                 }
                 catch (Exception)
                 {
-                    // When the failing parameter is not in sourceParameters, this indexer throws
-                    // KeyNotFoundException and hides the original exception.
+                    // The failing parameter may be one that is not in sourceParameters.
+                    ExportParam source;
+                    sourceParameters.TryGetValue(parameter.ParameterNumber, out source);
                     Trace.TraceError(
                         string.Format(
                         "CATCH Name:{0}, Type:{1}, Value:{2}.",
-                        parameter.ParameterNumber, sourceParameters[parameter.ParameterNumber].TypeName, sourceParameters[parameter.ParameterNumber]));
+                        parameter.ParameterNumber, source?.TypeName, source));
                     throw;
                 }
             }

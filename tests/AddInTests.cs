@@ -111,15 +111,17 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice.Tests
             Assert.Equal(new[] { "IDS_UPGRADE_COMPLETE success Roll1, Drive_1, V5.1, V5.2", "IDS_MSG_PLEASEDOWNLOAD success" }, host.WorkingContext.Log);
         }
 
-        [Fact]
-        public void FirmwareUpgradeAppliesTheRulesFromData()
+        [Theory]
+        [InlineData("source.txt", "4293993301")]
+        [InlineData("source-top-bit.txt", "4293918725")]
+        public void FirmwareUpgradeAppliesTheRulesFromData(string source, string p108)
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "ChangeDevice.slnx")))
             {
                 root = Path.GetDirectoryName(root);
             }
-            var start = new ProcessStartInfo("mono", string.Format("\"{0}/bin/ExampleHost.exe\" \"{0}/tests/data/source.txt\" \"{0}/tests/data/target.txt\"", root))
+            var start = new ProcessStartInfo("mono", string.Format("\"{0}/bin/ExampleHost.exe\" \"{0}/tests/data/{1}\" \"{0}/tests/data/target.txt\"", root, source))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
@@ -131,14 +133,15 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice.Tests
                 output = example.StandardOutput.ReadToEnd();
                 example.WaitForExit();
             }
-            // p108[0]: 0xFFF from the target, 0x12345 + 16 from the source's IConfig rule.
+            // p108[0]: 0xFFF from the target, the low 20 bits of the source's word + 16 from its
+            // IConfig rule (0xABC12345 gives 0x12355; 0x7FFFFFF5 + 16 passes int.MaxValue, 0x00005).
             Assert.Equal(string.Join(Environment.NewLine,
                 "exchange allowed: True",
                 "exchange init: IDS_WARN_FW_CHANGE_READ_PARAMS_RESET UnexpectedResult",
                 "after exchange: IDS_UPGRADE_COMPLETE success Roll1, Drive_1, V5.1, V5.2",
                 "after exchange: IDS_MSG_PLEASEDOWNLOAD success",
                 "post-exchange return code: success",
-                "p108[0] = 4293993301",
+                "p108[0] = " + p108,
                 "p1120 = 20",
                 "p1300 = 0",
                 "r20 = 0",
