@@ -1,4 +1,5 @@
 using Siemens.Automation.Basics.Xml;
+using Siemens.MC.Drives.Edd.ChangeDevice.Constants;
 using Siemens.MC.Drives.Edd.Common;
 using System;
 using System.Collections.Generic;
@@ -53,8 +54,8 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
             try
             {
                 string mydir = Path.GetDirectoryName(Application.ExecutablePath);
-                string metaDir = Path.Combine(mydir, "..");
-                string relativePath = string.Format("data\\Startdrive\\sinamics\\v{0}\\cvscript", targetFW);
+                string metaDir = Path.Combine(mydir, ChangeDeviceConstants.s_DirUp);
+                string relativePath = string.Format(ChangeDeviceConstants.s_CvscriptLocation, targetFW);
                 string scriptPath = Path.Combine(metaDir, relativePath);
                 if (!Directory.Exists(scriptPath))
                 {
@@ -83,8 +84,8 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
         /// </summary>
         private bool IsDeviceFound(string device, string node)
         {
-            string[] devParts = device.Split('\\');
-            string[] nodeParts = node.Split('\\');
+            string[] devParts = device.Split(ChangeDeviceConstants.s_Backslash);
+            string[] nodeParts = node.Split(ChangeDeviceConstants.s_Backslash);
 
             if (nodeParts.Count() != devParts.Count())
             {
@@ -145,15 +146,15 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
                     return false;
                 }
                 // select easy transtable node
-                XmlNode xnList = doc.DocumentElement.SelectSingleNode("/transtable");
+                XmlNode xnList = doc.DocumentElement.SelectSingleNode(ChangeDeviceConstants.s_XmlNodeTranstable);
                 if (xnList != null)
                 {
                     foreach (XmlNode node in xnList.ChildNodes)
                     {
-                        if (XmlNodeType.Element == node.NodeType && "targetversion" == node.Name)
+                        if (XmlNodeType.Element == node.NodeType && ChangeDeviceConstants.s_XmlNodeTargetversion == node.Name)
                         {
                             //targetversion node found
-                            var devicePath = node.Attributes["device"].Value;
+                            var devicePath = node.Attributes[ChangeDeviceConstants.s_XmlAttributeDevice].Value;
                             if (IsDeviceFound(device, devicePath))
                             {
                                 // Only the first targetversion node whose device matches is used,
@@ -201,7 +202,7 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
             Version fwVersion;
             Version minFwVersion;
             Version ToFwVersion;
-            string minfw = xmlNode.Attributes["minver"].Value;
+            string minfw = xmlNode.Attributes[ChangeDeviceConstants.s_XmlAttributeMinver].Value;
             if (!Version.TryParse(sourceFW, out fwVersion))
             {
                 return false;
@@ -222,7 +223,7 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
                 Trace.TraceInformation("[SDR] ChangeDevice is not possible. source FW {0} < min FW {1}.", sourceFW, minfw);
                 return false;
             }
-            XmlNode steps = xmlNode.SelectSingleNode("transsteps");
+            XmlNode steps = xmlNode.SelectSingleNode(ChangeDeviceConstants.s_XmlNodeTranssteps);
             if (steps == null)
             {
                 return false;
@@ -242,14 +243,14 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
             foreach (XmlNode step in transSteps.ChildNodes)
             {
                 Version TargetVersion, SourceVersion;
-                if (XmlNodeType.Element == step.NodeType && "transstep" == step.Name)
+                if (XmlNodeType.Element == step.NodeType && ChangeDeviceConstants.s_XmlNodeTransstep == step.Name)
                 {
-                    if (!Version.TryParse(step.Attributes["sourcever"].Value, out SourceVersion))
+                    if (!Version.TryParse(step.Attributes[ChangeDeviceConstants.s_XmlAttributeSourcever].Value, out SourceVersion))
                     {
                         return false;
                     }
 
-                    if (!Version.TryParse(step.Attributes["targetver"].Value, out TargetVersion))
+                    if (!Version.TryParse(step.Attributes[ChangeDeviceConstants.s_XmlAttributeTargetver].Value, out TargetVersion))
                     {
                         return false;
                     }
@@ -263,11 +264,11 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
                         foreach (XmlNode transscripts in step.ChildNodes)
                         {
                             //scripts nodes following transstep node
-                            if (XmlNodeType.Element == transscripts.NodeType && "script" == transscripts.Name)
+                            if (XmlNodeType.Element == transscripts.NodeType && ChangeDeviceConstants.s_XmlNodeScript == transscripts.Name)
                             {
-                                string _lang = transscripts.Attributes["lang"].Value;
-                                string _type = transscripts.Attributes["type"].Value;
-                                string _name = transscripts.Attributes["name"].Value;
+                                string _lang = transscripts.Attributes[ChangeDeviceConstants.s_XmlAttributeLang].Value;
+                                string _type = transscripts.Attributes[ChangeDeviceConstants.s_XmlAttributeType].Value;
+                                string _name = transscripts.Attributes[ChangeDeviceConstants.s_XmlAttributeName].Value;
                                 AddUpgradeRule(_lang, _type, _name, TargetVersion, order++);
                             }
                         }
@@ -296,10 +297,10 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
             rule.Order = order;
             switch (lang)
             {
-                case "xsl":
+                case ChangeDeviceConstants.s_XmlLangAttributeValueXsl:
                     rule.Lang = Language.xsl;
                     break;
-                case "mdd":
+                case ChangeDeviceConstants.s_XmlLangAttributeValueMdd:
                     rule.Lang = Language.mdd;
                     break;
                 default:
@@ -307,13 +308,13 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
             }
             switch (type)
             {
-                case "IConfig":
+                case ChangeDeviceConstants.s_XmlTypeAttributeValueIConfig:
                     rule.Type = Type.IConfig;
                     break;
-                case "ISymbol":
+                case ChangeDeviceConstants.s_XmlTypeAttributeValueISymbol:
                     rule.Type = Type.ISymbol;
                     break;
-                case "Object":
+                case ChangeDeviceConstants.s_XmlTypeAttributeValueObject:
                     rule.Type = Type.Object;
                     break;
                 default:

@@ -1,5 +1,6 @@
 namespace Siemens.MC.Drives.Edd.ChangeDevice
 {
+    using Siemens.MC.Drives.Edd.ChangeDevice.Constants;
     using Siemens.MC.Drives.Edd.Common;
     using Siemens.MC.Drives.Edd.EddAccess;
     using System.IO;
@@ -432,16 +433,16 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
                 // The rule folder is <exe dir>\..\data\Startdrive\sinamics\v<targetFw>\<folder>\,
                 // e.g. targetFw "5.2" gives v5.2.
                 string rootPath = Path.GetDirectoryName(Application.ExecutablePath);
-                rootPath = Path.Combine(rootPath, @"..");
-                string path = string.Format(@"data\Startdrive\sinamics\v{0}\", targetFw);
+                rootPath = Path.Combine(rootPath, ChangeDeviceConstants.s_DirUp);
+                string path = string.Format(ChangeDeviceConstants.s_XmlImportConversionLocation, targetFw);
                 path = Path.Combine(rootPath, path);
 
                 // The rule name must have the form "folder\file". With no backslash, parts[1]
                 // throws IndexOutOfRangeException, which is not caught here.
-                string[] parts = xslFilePath.Split('\\');
+                string[] parts = xslFilePath.Split(ChangeDeviceConstants.s_Backslash);
                 string ruleName = parts[0];
                 string ruleFileName = parts[1];
-                string rulePath = Path.Combine(path, ruleName + "\\");
+                string rulePath = Path.Combine(path, ruleName + ChangeDeviceConstants.s_Backslash);
                 xslTransform = new MetaReader() { MetaDirPah = rulePath }.LoadXslDocument(ruleFileName);
 
                 if (xslTransform != null)
