@@ -86,7 +86,7 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
         /// </summary>
         private void CreateDocumentStructureISymbol()
         {
-            XmlNode root = ExportedParameters.CreateElement(string.Empty, "ISymbol", string.Empty);
+            XmlNode root = ExportedParameters.CreateElement(string.Empty, ExportImportConstants.s_XmlNodeISymbol, string.Empty);
             ExportedParameters.AppendChild(root);
         }
 
@@ -97,18 +97,18 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
         {
             try
             {
-                XmlNode root = ExportedConfig.CreateElement(string.Empty, "IConfig", string.Empty);
+                XmlNode root = ExportedConfig.CreateElement(string.Empty, ExportImportConstants.s_XmlNodeIConfig, string.Empty);
                 ExportedConfig.AppendChild(root);
 
-                XmlNode configurationChild = ExportedConfig.CreateElement(string.Empty, "Configuration", string.Empty);
+                XmlNode configurationChild = ExportedConfig.CreateElement(string.Empty, ExportImportConstants.s_XmlNodeConfiguration, string.Empty);
                 root.AppendChild(configurationChild);
                 //Reading Channel 0 number for device of selected
-                UInt32 channel0Value = Convert.ToUInt32(SourceParameterList.SingleOrDefault(x => x.ParameterNumber == "p108").ReadValue());
+                UInt32 channel0Value = Convert.ToUInt32(SourceParameterList.SingleOrDefault(x => x.ParameterNumber == ExportImportConstants.s_parameterFunctionModuleVector).ReadValue());
                 // The cast is unchecked, so values above int.MaxValue wrap negative; for example,
                 // 4294967295 becomes -1.
                 int channel0 = (int)channel0Value;
-                AddAttributeToNode(ExportedConfig, configurationChild, "Configuration", channel0.ToString());
-                AddAttributeToNode(ExportedConfig, configurationChild, "Description", string.Empty);
+                AddAttributeToNode(ExportedConfig, configurationChild, ExportImportConstants.s_XmlAttributeConfiguration, channel0.ToString());
+                AddAttributeToNode(ExportedConfig, configurationChild, ExportImportConstants.s_XmlAttributeDescription, string.Empty);
             }
 
             catch(FormatException ex)
@@ -124,7 +124,7 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
 
         private void AppendSymbols()
         {
-            XmlNode symbolContainer = ExportedParameters.CreateElement(string.Empty, "Default_Symbols", string.Empty);
+            XmlNode symbolContainer = ExportedParameters.CreateElement(string.Empty, ExportImportConstants.s_XmlNodeDefault_Symbols, string.Empty);
             // Default_Symbols is the root's first child, which is what the FirstChild.FirstChild
             // paths below rely on.
             ExportedParameters.DocumentElement.AppendChild(symbolContainer);
@@ -317,12 +317,12 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
         /// </summary>
         private void AppendComplexSymbol(XmlDocument targetDocument, XmlNode parentElement, IParameter param)
         {
-            XmlNode symbol = targetDocument.CreateElement(string.Empty, "Symbol", string.Empty);
-            AddAttributeToNode(targetDocument, symbol, "Name", param.ParameterNumber);
+            XmlNode symbol = targetDocument.CreateElement(string.Empty, ExportImportConstants.s_XmlNodeSymbol, string.Empty);
+            AddAttributeToNode(targetDocument, symbol, ExportImportConstants.s_XmlAttributeName, param.ParameterNumber);
 
             AppendSimpleESSymbolDescrNode(targetDocument, symbol, param);
 
-            XmlNode memberContainer = targetDocument.CreateElement(string.Empty, "Members", string.Empty);
+            XmlNode memberContainer = targetDocument.CreateElement(string.Empty, ExportImportConstants.s_XmlNodeMembers, string.Empty);
             symbol.AppendChild(memberContainer);
 
             parentElement.AppendChild(symbol);
@@ -330,8 +330,8 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
 
         private void AppendSimpleSymbol(XmlDocument targetDocument, XmlNode parentElement, IParameter param)
         {
-            XmlNode symbol = targetDocument.CreateElement(string.Empty, "Symbol", string.Empty);
-            AddAttributeToNode(targetDocument, symbol, "Name", param.ParameterNumber);
+            XmlNode symbol = targetDocument.CreateElement(string.Empty, ExportImportConstants.s_XmlNodeSymbol, string.Empty);
+            AddAttributeToNode(targetDocument, symbol, ExportImportConstants.s_XmlAttributeName, param.ParameterNumber);
 
             this.AppendValueNode(targetDocument, symbol, param);
             this.AppendESSymbolDescrNode(targetDocument, symbol, param);
@@ -341,22 +341,22 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
 
         private void AppendValueNode(XmlDocument targetDocument, XmlNode parentElement, IParameter param)
         {
-            XmlNode valueContainer = targetDocument.CreateElement(string.Empty, "Value", string.Empty);
-            AddAttributeToNode(targetDocument, valueContainer, "Type", GetParameterType(param));
-            AddAttributeToNode(targetDocument, valueContainer, "Value", GetParamValue(param));
+            XmlNode valueContainer = targetDocument.CreateElement(string.Empty, ExportImportConstants.s_XmlNodeValue, string.Empty);
+            AddAttributeToNode(targetDocument, valueContainer, ExportImportConstants.s_XmlAttributeType, GetParameterType(param));
+            AddAttributeToNode(targetDocument, valueContainer, ExportImportConstants.s_XmlAttributeValue, GetParamValue(param));
 
             parentElement.AppendChild(valueContainer);
         }
 
         private void AppendESSymbolDescrNode(XmlDocument targetDocument, XmlNode parentElement, IParameter param)
         {
-            XmlNode descrContainer = targetDocument.CreateElement(string.Empty, "ESSymbolDescr", string.Empty);
-            AddAttributeToNode(targetDocument, descrContainer, "Name", param.ParameterNumber);
+            XmlNode descrContainer = targetDocument.CreateElement(string.Empty, ExportImportConstants.s_XmlNodeESSymbolDescr, string.Empty);
+            AddAttributeToNode(targetDocument, descrContainer, ExportImportConstants.s_XmlAttributeName, param.ParameterNumber);
             // Properties and Retain are written with the same fixed values for every symbol.
-            AddAttributeToNode(targetDocument, descrContainer, "Properties", "0");
-            AddAttributeToNode(targetDocument, descrContainer, "Retain", "False");
-            AddAttributeToNode(targetDocument, descrContainer, "SymbolClass", (param as IEddVariant).ObjectClass.ToString());
-            AddAttributeToNode(targetDocument, descrContainer, "TypeSpec", GetParameterTypeSpec(param));
+            AddAttributeToNode(targetDocument, descrContainer, ExportImportConstants.s_XmlAttributeProperties, "0");
+            AddAttributeToNode(targetDocument, descrContainer, ExportImportConstants.s_XmlAttributeRetain, "False");
+            AddAttributeToNode(targetDocument, descrContainer, ExportImportConstants.s_XmlAttributeSymbolClass, (param as IEddVariant).ObjectClass.ToString());
+            AddAttributeToNode(targetDocument, descrContainer, ExportImportConstants.s_XmlAttributeTypeSpec, GetParameterTypeSpec(param));
 
             AppendVarInitDefValNode(targetDocument, descrContainer, param);
 
@@ -365,23 +365,23 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
 
         private void AppendSimpleESSymbolDescrNode(XmlDocument targetDocument, XmlNode parentElement, IParameter param)
         {
-            XmlNode descrContainer = targetDocument.CreateElement(string.Empty, "ESSymbolDescr", string.Empty);
-            AddAttributeToNode(targetDocument, descrContainer, "Name", param.ParameterNumber);
-            AddAttributeToNode(targetDocument, descrContainer, "Properties", "0");
-            AddAttributeToNode(targetDocument, descrContainer, "Retain", "False");
+            XmlNode descrContainer = targetDocument.CreateElement(string.Empty, ExportImportConstants.s_XmlNodeESSymbolDescr, string.Empty);
+            AddAttributeToNode(targetDocument, descrContainer, ExportImportConstants.s_XmlAttributeName, param.ParameterNumber);
+            AddAttributeToNode(targetDocument, descrContainer, ExportImportConstants.s_XmlAttributeProperties, "0");
+            AddAttributeToNode(targetDocument, descrContainer, ExportImportConstants.s_XmlAttributeRetain, "False");
             // Same attributes as AppendESSymbolDescrNode, minus the VarInitDefVal child.
-            AddAttributeToNode(targetDocument, descrContainer, "SymbolClass", (param as IEddVariant).ObjectClass.ToString());
-            AddAttributeToNode(targetDocument, descrContainer, "TypeSpec",    GetParameterTypeSpec(param));
+            AddAttributeToNode(targetDocument, descrContainer, ExportImportConstants.s_XmlAttributeSymbolClass, (param as IEddVariant).ObjectClass.ToString());
+            AddAttributeToNode(targetDocument, descrContainer, ExportImportConstants.s_XmlAttributeTypeSpec,    GetParameterTypeSpec(param));
 
             parentElement.AppendChild(descrContainer);
         }
 
         private void AppendVarInitDefValNode(XmlDocument targetDocument, XmlNode parentElement, IParameter param)
         {
-            XmlNode valueContainer = targetDocument.CreateElement(string.Empty, "VarInitDefVal", string.Empty);
+            XmlNode valueContainer = targetDocument.CreateElement(string.Empty, ExportImportConstants.s_XmlNodeVarInitDefVal, string.Empty);
             // Repeats the Type and Value of the Value node, reading them again from the parameter.
-            AddAttributeToNode(targetDocument, valueContainer, "Type",GetParameterType(param));
-            AddAttributeToNode(targetDocument, valueContainer, "Value",GetParamValue(param));
+            AddAttributeToNode(targetDocument, valueContainer, ExportImportConstants.s_XmlAttributeType,GetParameterType(param));
+            AddAttributeToNode(targetDocument, valueContainer, ExportImportConstants.s_XmlAttributeValue,GetParamValue(param));
 
             parentElement.AppendChild(valueContainer);
         }

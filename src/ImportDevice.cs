@@ -4,6 +4,7 @@ using System.Linq.Expressions;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Siemens.Automation.CommonServices;
+using Siemens.MC.Drives.Edd.ChangeDevice.Constants;
 using Siemens.MC.Drives.Edd.Common;
 using Siemens.MC.Drives.Edd.EddAccess;
 using Siemens.Simatic.HwConfiguration.Basics.Basics;
@@ -49,12 +50,12 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
                 {
                     IEddVariant parameters = m_variantAccess.GetAllParametersNonFilteredCollector(m_TargetObject.ConfigObject);
                     string importedCfgVec =
-                        m_transformedConfig.SelectSingleNode("IConfig/Configuration").Attributes["Configuration"].Value;
+                        m_transformedConfig.SelectSingleNode(ExportImportConstants.s_XmlIConfigConfigurationNodePath).Attributes[ExportImportConstants.s_XmlAttributeConfiguration].Value;
 
                     // A missing p108 or p108[0] makes these lookups null and throws
                     // NullReferenceException, which is not caught here.
-                    var p108Ah = ((IParameter)parameters).ChildList.SingleOrDefault(x => x.ParameterNumber == "p108");
-                    p108Ah = p108Ah.ChildList.SingleOrDefault(x => x.ParameterNumber == "p108[0]");
+                    var p108Ah = ((IParameter)parameters).ChildList.SingleOrDefault(x => x.ParameterNumber == ExportImportConstants.s_parameterFunctionModuleVector);
+                    p108Ah = p108Ah.ChildList.SingleOrDefault(x => x.ParameterNumber == ExportImportConstants.s_parameterFunctionModuleVectorFirstIndex);
 
                     // The export writes the word as a signed Int32, and a rule may write it above
                     // int.MaxValue; parsed as Int64 and cast, both give the same 32 bits.
@@ -176,7 +177,7 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
                             for (int i = 0; i < parameter.ChildItemCount; i++) // child[index] index need to be in range
                             {
                                 string ch = parameter.ChildList[i].ParameterNumber;
-                                if (ch == "p108[0]")
+                                if (ch == ExportImportConstants.s_parameterFunctionModuleVectorFirstIndex)
                                 {
                                     // p108[0] was already set. Do not set it again.
                                     continue;

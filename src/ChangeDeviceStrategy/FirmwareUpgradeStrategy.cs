@@ -2,6 +2,7 @@ using System.Diagnostics;
 
 using Siemens.Simatic.HwConfiguration.Basics.Basics;
 using Siemens.Simatic.HwConfiguration.Basics.Basics.Actions;
+using Siemens.MC.Drives.Edd.ChangeDevice.Constants;
 using Siemens.MC.Drives.Edd.Common;
 using Siemens.MC.Drives.Edd.EddAccess;
 using Siemens.Automation.CommonServices;
@@ -225,7 +226,7 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice.ChangeDeviceStrategy
             foreach (var targetParam in targetParameterList)
             {
                 // Skip r203 as (re)write attempts break masks and connectors visibility.
-                if (targetParam.ParameterNumber == "r203")
+                if (targetParam.ParameterNumber == ExportImportConstants.s_parameterPowerModuleKeyParameterCodeNumber)
                 {
                     Trace.TraceInformation("Skipping r203 to retain access to masks and parameter list");
                     continue;
