@@ -120,10 +120,10 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice.ChangeDeviceStrategy
                     // Configuration is imported before parameters, and follow-up parametrization
                     // is turned off in between so that changing a parameter does not trigger
                     // dependent changes beyond what the import file holds.
-                    var importType = new ImportDevice(targetConfigBase, eddCache, deviceExport, feedbackService);
+                    var deviceImport = new ImportDevice(targetConfigBase, eddCache, deviceExport, feedbackService);
 
                     // import configurations
-                    importType.ImportConfiguration(mcCommandProcessor);
+                    deviceImport.ImportConfiguration(mcCommandProcessor);
 
                     // Disable the Folgeparametrierung so that there are no commands sent
                     // to the target device.  All parameters will be handled in
@@ -131,7 +131,7 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice.ChangeDeviceStrategy
                     eddCache.SetFolgeparametrierung(targetConfigBase, false);
 
                     // import Parameters
-                    importType.ImportParameters(mcCommandProcessor);
+                    deviceImport.ImportParameters(mcCommandProcessor);
 
                     // set all parameters with access 0 from target device to their default values.
                     RestoreDefaultValueOnReadOnlyParameters(((IParameter)targetAllParamsToDefault).ChildList, mcCommandProcessor, feedbackService);
