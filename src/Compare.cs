@@ -115,14 +115,14 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
                 // section.
                 if (kv.Value.Childs.Count <= 0)
                 {
-                    if (pairs.Add(new KeyValuePair<string, string>((kv.Value.SymbolClass), (kv.Value.TypeSpec))))
+                    if (pairs.Add(new KeyValuePair<string, string>(kv.Value.SymbolClass, kv.Value.TypeSpec)))
                         sb.AppendLine($"Parameter SymbolClass:{kv.Value.SymbolClass}, TypeSpec:{kv.Value.TypeSpec}");
                 }
                 else
                 {
                     foreach (var kvChild in kv.Value.Childs)
                     {
-                        if (pairs.Add(new KeyValuePair<string, string>((kvChild.Value.SymbolClass), (kvChild.Value.TypeSpec))))
+                        if (pairs.Add(new KeyValuePair<string, string>(kvChild.Value.SymbolClass, kvChild.Value.TypeSpec)))
                             sb.AppendLine($"Parameter SymbolClass:{kvChild.Value.SymbolClass}, TypeSpec:{kvChild.Value.TypeSpec}");
                     }
                 }
@@ -141,7 +141,7 @@ namespace Siemens.MC.Drives.Edd.ChangeDevice
             {
                 if (kv.Value.Childs.Count > 0)
                 {
-                    if (pairs.Add(new KeyValuePair<string, string>((kv.Value.SymbolClass), (kv.Value.TypeSpec))))
+                    if (pairs.Add(new KeyValuePair<string, string>(kv.Value.SymbolClass, kv.Value.TypeSpec)))
                         sb.AppendLine($"Parameter SymbolClass:{kv.Value.SymbolClass}, TypeSpec:{kv.Value.TypeSpec}");
                 }
             }
